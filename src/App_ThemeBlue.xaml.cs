@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace EvlaNo
+{
+    public partial class App : Application
+    {
+    }
+}
