@@ -212,7 +212,7 @@ namespace EvlaNo
             // For 1,572,864, >>10 gives 1536 and /1024 gives 1.5, shown with "MB".
             doulbe /= 0x400;
 
-            return String.Format("{0} {1}", doulbe.ToString("0.## "), strSuffix);
+            return String.Format("{0} {1}", doulbe.ToString("0.##"), strSuffix);
         }
 
         /// <summary>

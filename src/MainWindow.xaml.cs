@@ -28,7 +28,6 @@ using ProgressBar = System.Windows.Controls.ProgressBar;
 using static TsDotNetLib.ConstDef;
 using EvlaNo.ViewModel;
 using EvlaNo.Model;
-using EvlaNo.SilentWindow;
 using EvlaNo.Pages;
 using System.Linq;
 using System.Windows.Shell;
@@ -702,6 +701,7 @@ namespace EvlaNo
 
                             ServiceSelectedModel serviceModel = new ServiceSelectedModel();
                             serviceModel.bMustInstall = true;
+                            serviceModel.bSelected = true;
                             serviceModel.strServiceName = eachservice;
                             serviceModel.strServiceShowName = ServiceName2ServiceShowName(eachservice);
                             serviceModel.eServiceType = ServiceName2ServiceType(eachservice);

@@ -139,7 +139,7 @@ namespace EvlaNo
                 // The chosen dictionary becomes the application resources, so XAML resource
                 // lookups resolve against it.
                 app.Resources = langRd;
-                app.Run();
+                app.Run(new MainWindow());
 
 
             }

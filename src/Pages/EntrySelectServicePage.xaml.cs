@@ -49,7 +49,7 @@ namespace EvlaNo.Pages
 
         private void nextButton_Click(object sender, RoutedEventArgs e)
         {
-            m_parent.ChangePage(ConstDef.PageIndex.SelectInstallFolderPage);
+            m_parent.ChangePage(ConstDef.PageIndex.SELECT_INSTALL_PATH_PAGE);
         }
 
     }
