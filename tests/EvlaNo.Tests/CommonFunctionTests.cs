@@ -18,5 +18,12 @@ namespace EvlaNo.Tests
         {
             Assert.Equal(strExpected, CommonFunction.TransHumanSize(nSize));
         }
+
+        // FormatBytes stops at its largest unit, TB, however large the value.
+        [Fact]
+        public void FormatBytes_OfAPetabyte_StaysInTB()
+        {
+            Assert.Equal("1024 TB", CommonFunction.FormatBytes(1L << 50));
+        }
     }
 }
