@@ -6,7 +6,8 @@ namespace EvlaNo
 {
     /// <summary>
     /// Wraps the native MeCoder.dll, which writes its result beside the input as "&lt;path&gt;.enc"
-    /// or "&lt;path&gt;.dec". The wrappers only look for that file afterwards.
+    /// or "&lt;path&gt;.dec". The wrappers delete one left by an earlier run, then only look for
+    /// that file afterwards.
     /// </summary>
     public class MeCoder
     {
@@ -25,6 +26,7 @@ namespace EvlaNo
             
             try
             {
+                File.Delete(strFileEncPath);
                 DoEncodeW(strFilePath);
 
                 // Success is judged only by the output file existing, because the native call
@@ -50,6 +52,7 @@ namespace EvlaNo
 
             try
             {
+                File.Delete(strFileEncPath);
                 DoEncodeW(strFilePath);
 
                 if (File.Exists(strFileEncPath))
@@ -81,6 +84,7 @@ namespace EvlaNo
 
             try
             {
+                File.Delete(strFileDecPath);
                 DoDecodeW(strFilePath);
 
                 if (File.Exists(strFileDecPath))
@@ -103,6 +107,7 @@ namespace EvlaNo
 
             try
             {
+                File.Delete(strFileDecPath);
                 DoDecodeW(strFilePath);
 
                 if (File.Exists(strFileDecPath))
