@@ -157,10 +157,10 @@ namespace EvlaNo
         static string GetLanguage()
         {
             string strLang = "en";
-            // Parent of the UI culture, so en-US gives en. The Chinese tests below accept both the
-            // older names (zh-CHS, zh-CHT) and the script names (zh-Hans, zh-Hant) a parent can
-            // have.
-            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentUICulture.Parent;
+            // The UI culture itself, so es-US and the Chinese regions can be told apart; its
+            // two-letter name still gives en for en-US. The Chinese tests below also accept the
+            // older names (zh-CHS, zh-CHT) and the script names (zh-Hans, zh-Hant).
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentUICulture;
             TsDotNetLib.Log.LogWrite(m_log, TsDotNetLib.LogType.FILE, "GetLanguage", "Default Language Info:");
             TsDotNetLib.Log.LogWrite(m_log, TsDotNetLib.LogType.FILE, "GetLanguage", String.Format("* Name: {0}", culture.Name));
             TsDotNetLib.Log.LogWrite(m_log, TsDotNetLib.LogType.FILE, "GetLanguage", String.Format("* Display Name: {0}", culture.DisplayName));
