@@ -54,9 +54,9 @@ namespace EvlaNo.Pages
 
                         mainWindowViewModel.strSelectInstallFolder = SelectFolderPath_tb.Text;
 
-                        // strInstallFolder appends "VIVE Hub" a second time, to the already
-                        // extended path.
-                        mainWindowViewModel.strInstallFolder = System.IO.Path.Combine(SelectFolderPath_tb.Text, "VIVE Hub");
+                        // strInstallFolder is the chosen path plus "VIVE Hub" as well, the way
+                        // MainWindow builds it at start.
+                        mainWindowViewModel.strInstallFolder = System.IO.Path.Combine(enteredPath, "VIVE Hub");
                     }));
                 }
             }
