@@ -123,7 +123,16 @@ namespace EvlaNo.Pages
             TsDotNetLib.Registry.GetRegistryValueLM("SOFTWARE\\Wow6432Node\\BraribexViveHub", "AppPath", ref strVIVEHUBpath);
             var strVHConsolePath = System.IO.Path.Combine(strVIVEHUBpath, "VIVE Hub", "VHConsole");
             string strLaunchFullPath = strVHConsolePath + "\\VHConsole.exe";
-            Process process = Process.Start(new ProcessStartInfo(strLaunchFullPath));
+            Process process = null;
+            try
+            {
+                process = Process.Start(new ProcessStartInfo(strLaunchFullPath));
+            }
+            catch (Exception ex)
+            {
+                // A missing console would otherwise end the process on this worker thread.
+                WriteLog(ex.ToString());
+            }
             if (process != null)
             {
                 WriteLog("Prepare launch OK.");
