@@ -1189,24 +1189,34 @@ namespace EvlaNo
                         foreach (string serviceName in lsOptionServices)
                         {
                             WriteLog("Install service (" + serviceName + ") begin", "MainWindows");
+                            Exception exInstallService = null;
                             Thread t = new Thread(() => {
-                                string strParamsInstallService = string.Format("-install_service:{0}", serviceName);
-                                if (bUserConfirmSkipSteamVRCheck) { strParamsInstallService += " -skipsteamvrcheck"; }
-                                WriteLog("Try launch VHUpdateManager with para : " + strParamsInstallService, "MainWindows");
-                                Process process = Process.Start(
-                                    new ProcessStartInfo(strUpdateManagerExecPath, strParamsInstallService)
-                                    {
-                                        WindowStyle = ProcessWindowStyle.Hidden,
-                                        Verb = "runas"
-                                    }
-                                );
-                                process.WaitForExit();
-                                int vhUpdateManagerServiceExitCode = process.ExitCode;
-                                process.Close();
-                                if (process != null)
+                                try
                                 {
-                                    WriteLog("VHUpdateManager launch success.", "MainWindows");
-                                    WriteLog(string.Format("VHUpdateManager exit = {0}", vhUpdateManagerServiceExitCode), "MainWindows");
+                                    string strParamsInstallService = string.Format("-install_service:{0}", serviceName);
+                                    if (bUserConfirmSkipSteamVRCheck) { strParamsInstallService += " -skipsteamvrcheck"; }
+                                    WriteLog("Try launch VHUpdateManager with para : " + strParamsInstallService, "MainWindows");
+                                    Process process = Process.Start(
+                                        new ProcessStartInfo(strUpdateManagerExecPath, strParamsInstallService)
+                                        {
+                                            WindowStyle = ProcessWindowStyle.Hidden,
+                                            Verb = "runas"
+                                        }
+                                    );
+                                    process.WaitForExit();
+                                    int vhUpdateManagerServiceExitCode = process.ExitCode;
+                                    process.Close();
+                                    if (process != null)
+                                    {
+                                        WriteLog("VHUpdateManager launch success.", "MainWindows");
+                                        WriteLog(string.Format("VHUpdateManager exit = {0}", vhUpdateManagerServiceExitCode), "MainWindows");
+                                    }
+                                }
+                                catch (Exception ex3)
+                                {
+                                    // An exception would end the process on this thread, so it is
+                                    // handed back to the loop instead.
+                                    exInstallService = ex3;
                                 }
                             })
                             {
@@ -1217,6 +1227,7 @@ namespace EvlaNo
                             // selection order. Each one runs as its own elevated update manager
                             // call.
                             t.Join();
+                            if (exInstallService != null) { throw exInstallService; }
                             WriteLog("Install service (" + serviceName + ") end", "MainWindows");
                         }
                     }
@@ -1565,17 +1576,18 @@ namespace EvlaNo
                 Hide();
             }));
 
+            // This thread is not marked as background, so the process stays alive until
+            // LaunchVHConsole returns. It is started before the shutdown below, which may
+            // otherwise end the process first.
+            Thread thLaunchVHConsole = new Thread(() => { LaunchVHConsole(); });
+            thLaunchVHConsole.Start();
+
             // Shutdown is queued at Background priority, so it runs only after pending dispatcher
             // work.
             Dispatcher.Invoke(DispatcherPriority.Background, new Action(() =>
             {
                 Application.Current.Shutdown();
             }));
-
-            // This thread is not marked as background, so the process stays alive until
-            // LaunchVHConsole returns.
-            Thread thLaunchVHConsole = new Thread(() => { LaunchVHConsole(); });
-            thLaunchVHConsole.Start();
         }
 
         /// <summary>
@@ -1589,7 +1601,16 @@ namespace EvlaNo
             ENUM_REGISTRY_READ_RETURN ret = Registry.GetRegistryValueLM("SOFTWARE\\Wow6432Node\\BraribexViveHub", "AppPath", ref strPath);
 
             string strConsoleExePath = Path.Combine(strPath, "VIVE Hub", "VHConsole") + "\\VHConsole.exe";
-            Process process = Process.Start(new ProcessStartInfo(strConsoleExePath));
+            Process process = null;
+            try
+            {
+                process = Process.Start(new ProcessStartInfo(strConsoleExePath));
+            }
+            catch (Exception ex)
+            {
+                // A missing console would otherwise end the process on this thread.
+                WriteLog(ex.ToString());
+            }
             if (process != null)
             {
                 WriteLog("Prepare launch OK.");
