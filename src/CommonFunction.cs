@@ -172,37 +172,37 @@ namespace EvlaNo
         {
             string strSuffix;
             long value = (nSize < 0 ? -nSize : nSize);
-            double doulbe;
+            double dblSize;
             // Thresholds are powers of two: 2^60 EB, 2^50 PB, 2^40 TB, 2^30 GB, 2^20 MB, 2^10 KB.
             if (value >= 0x1000000000000000)
             {
                 strSuffix = "EB";
-                doulbe = nSize >> 50;
+                dblSize = nSize >> 50;
             }
             else if (value >= 0x4000000000000)
             {
                 strSuffix = "PB";
-                doulbe = nSize >> 40;
+                dblSize = nSize >> 40;
             }
             else if (value >= 0x10000000000)
             {
                 strSuffix = "TB";
-                doulbe = nSize >> 30;
+                dblSize = nSize >> 30;
             }
             else if (value >= 0x40000000)
             {
                 strSuffix = "GB";
-                doulbe = nSize >> 20;
+                dblSize = nSize >> 20;
             }
             else if (value >= 0x100000)
             {
                 strSuffix = "MB";
-                doulbe = nSize >> 10;
+                dblSize = nSize >> 10;
             }
             else if (value >= 0x400)
             {
                 strSuffix = "KB";
-                doulbe = nSize;
+                dblSize = nSize;
             }
             else
             {
@@ -210,9 +210,9 @@ namespace EvlaNo
             }
             // Shifting ten bits less than the unit and then dividing by 1024 keeps the fraction.
             // For 1,572,864, >>10 gives 1536 and /1024 gives 1.5, shown with "MB".
-            doulbe /= 0x400;
+            dblSize /= 0x400;
 
-            return String.Format("{0} {1}", doulbe.ToString("0.##"), strSuffix);
+            return String.Format("{0} {1}", dblSize.ToString("0.##"), strSuffix);
         }
 
         /// <summary>

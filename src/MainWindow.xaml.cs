@@ -84,8 +84,8 @@ namespace EvlaNo
             string version = GlobalFunctions.ReadIniFile("ProductVersion", "Version", "Unknown", Startup.m_strModulePath + "\\Version.txt");
             WriteLog("EvlaNo Product Version : " + version, "MainWindows");
 
-            Assembly appAssemberly = Assembly.GetExecutingAssembly();
-            WriteLog("EvlaNo APP version : " + appAssemberly.FullName, "MainWindows");
+            Assembly appAssembly = Assembly.GetExecutingAssembly();
+            WriteLog("EvlaNo APP version : " + appAssembly.FullName, "MainWindows");
 
             WriteLog("Language : " + Startup.m_strLang, "MainWindows");
             try
@@ -379,19 +379,19 @@ namespace EvlaNo
             paragraph.Margin = new Thickness(0);
             paragraph.LineHeight = 20;
 
-            int nCurrenPos = 0;
-            // Links are consumed in the order found, which is left to right, so nCurrenPos only
+            int nCurrentPos = 0;
+            // Links are consumed in the order found, which is left to right, so nCurrentPos only
             // moves forward.
-            while (nCurrenPos != strWording.Length)
+            while (nCurrentPos != strWording.Length)
             {
                 if (listHyperLink.Count > 0)
                 {
                     HyperLinkStructure hyperLink = listHyperLink[0];
 
                     // Adjacent links, or a link at position 0, add no empty run in between.
-                    if (hyperLink.nStart > nCurrenPos)
+                    if (hyperLink.nStart > nCurrentPos)
                     {
-                        Run run = new Run(strWording.Substring(nCurrenPos, hyperLink.nStart - nCurrenPos));
+                        Run run = new Run(strWording.Substring(nCurrentPos, hyperLink.nStart - nCurrentPos));
                         run.Foreground = new SolidColorBrush(CommonFunction.ColorFromString("#B6C3D6"));
                         paragraph.Inlines.Add(run);
                     }
@@ -413,15 +413,15 @@ namespace EvlaNo
                     hyperLinkText.Style = FindResource("HyperLinkStyle") as Style;
                     paragraph.Inlines.Add(hyperLinkText);
 
-                    nCurrenPos = hyperLink.nEnd;
+                    nCurrentPos = hyperLink.nEnd;
                     listHyperLink.RemoveAt(0);
                 }
                 else
                 {
-                    Run run = new Run(strWording.Substring(nCurrenPos, strWording.Length - nCurrenPos));
+                    Run run = new Run(strWording.Substring(nCurrentPos, strWording.Length - nCurrentPos));
                     run.Foreground = new SolidColorBrush(CommonFunction.ColorFromString("#B6C3D6"));
                     paragraph.Inlines.Add(run);
-                    nCurrenPos = strWording.Length;
+                    nCurrentPos = strWording.Length;
                 }
             }
             // The new paragraph is appended first and then the first block is removed. This drops
@@ -601,9 +601,9 @@ namespace EvlaNo
                 return bSuccess;
             }
 
-            (List<string>, List<string>) getserviceName;
+            (List<string>, List<string>) serviceNames;
 
-            getserviceName = await Task.Run(() =>
+            serviceNames = await Task.Run(() =>
             {
                 try
                 {
@@ -686,12 +686,12 @@ namespace EvlaNo
 
             // Every successful return path fills both lists, so both are non-null whenever this
             // check passes.
-            if (getserviceName.Item1 != null || getserviceName.Item2 != null)
+            if (serviceNames.Item1 != null || serviceNames.Item2 != null)
             {
                 try
                 {
                     //bundled services
-                    foreach (string eachservice in getserviceName.Item1)
+                    foreach (string eachservice in serviceNames.Item1)
                     {
                         // Names with no known ServiceType are logged and skipped, so they never
                         // reach the selection page.
@@ -720,7 +720,7 @@ namespace EvlaNo
                     }
 
                     //optional services
-                    foreach (string eachservice in getserviceName.Item2)
+                    foreach (string eachservice in serviceNames.Item2)
                     {
                         if (ServiceName2ServiceType(eachservice) != ServiceSelectedModel.ServiceType.None)
                         {
@@ -899,14 +899,14 @@ namespace EvlaNo
                 fakeProcessForCopyFile = new Timer(timerIncreaseProgress, null, 1000, 0);
             }
 
-            string m_strInstallFolder = string.Empty;
+            string strInstallFolder = string.Empty;
             bool bUserConfirmSkipSteamVRCheck = false;
             // View model values are read on the UI thread and copied into locals. The rest of the
             // method then works on those copies.
             Dispatcher.Invoke(new Action(() =>
             {
                 mainWindowViewModel.SteamVRcheckStackVisibility = Visibility.Hidden;
-                m_strInstallFolder = mainWindowViewModel.strInstallFolder;
+                strInstallFolder = mainWindowViewModel.strInstallFolder;
                 bUserConfirmSkipSteamVRCheck = mainWindowViewModel.bUserConfirmSkipSteamVRCheck;
             }));
 
@@ -944,7 +944,7 @@ namespace EvlaNo
             try
             {
                 string strSrcUpdaterFolder = Startup.m_strModulePath + "\\Updater";
-                if (!CopyFolder(m_strInstallFolder + "\\Updater", strSrcUpdaterFolder, true, true))
+                if (!CopyFolder(strInstallFolder + "\\Updater", strSrcUpdaterFolder, true, true))
                 {
                     WriteLog("Fail to copy updater folder [" + strSrcUpdaterFolder + "].", "MainWindows");
                     throw new Exception("Fail to copy updater folder.");
@@ -985,7 +985,7 @@ namespace EvlaNo
                     WriteLog(string.Format("ShellExecute ICACLS fail on {0}, Return Code = {1}", strProgramDataFolder, resultForDataFolder), "MainWindows");
                 }
 
-                string strUpdaterConfigFolder = m_strInstallFolder + "\\Updater\\Config";
+                string strUpdaterConfigFolder = strInstallFolder + "\\Updater\\Config";
                 var resultForUpdaterConfigFolder = await Task.Run(() =>
                 {
                     int nResult = CommonFunction.OpenFolderAccessRight(strUpdaterConfigFolder);
@@ -1000,7 +1000,7 @@ namespace EvlaNo
                     WriteLog(string.Format("ShellExecute ICACLS fail on {0}, Return Code = {1}", strUpdaterConfigFolder, resultForUpdaterConfigFolder), "MainWindows");
                 }
 
-                string strUpdaterTempFolder = m_strInstallFolder + "\\Updater\\Temp";
+                string strUpdaterTempFolder = strInstallFolder + "\\Updater\\Temp";
                 var resultForUpdaterTempFolder = await Task.Run(() =>
                 {
                     int nResult = CommonFunction.OpenFolderAccessRight(strUpdaterTempFolder);
@@ -1034,7 +1034,7 @@ namespace EvlaNo
                 {
                     nExitCode = await Task.Run(() =>
                     {
-                        int exitCode = DoDownload(m_strInstallFolder);
+                        int exitCode = DoDownload(strInstallFolder);
                         return exitCode;
                     });
                     if (nExitCode == (int)TsDotNetLib.ConstDef.UpdaterExitCode.EXITCODE_OK)
@@ -1073,8 +1073,8 @@ namespace EvlaNo
             }
 
 
-            string strSrcUpdateManagerFolder = m_strInstallFolder + "\\Updater\\App\\VHUpdateManager";
-            string strUpdateManagerFolder = m_strInstallFolder + "\\VHUpdateManager";
+            string strSrcUpdateManagerFolder = strInstallFolder + "\\Updater\\App\\VHUpdateManager";
+            string strUpdateManagerFolder = strInstallFolder + "\\VHUpdateManager";
             try
             {
                 // VHUpdateManager is copied out of the updater tree into its own folder before it
@@ -1310,10 +1310,10 @@ namespace EvlaNo
         /// </summary>
         private async void StartSilentInstall()
         {
-            string m_strInstallFolder = string.Empty;
+            string strInstallFolder = string.Empty;
             Dispatcher.Invoke(new Action(() =>
             {
-                m_strInstallFolder = mainWindowViewModel.strInstallFolder;
+                strInstallFolder = mainWindowViewModel.strInstallFolder;
             }));
 
             // Only the startup flag can skip the check here, because no user prompt exists in
@@ -1342,7 +1342,7 @@ namespace EvlaNo
             try
             {
                 string strSrcUpdaterFolder = Startup.m_strModulePath + "\\Updater";
-                if (!CopyFolder(m_strInstallFolder + "\\Updater", strSrcUpdaterFolder, true, true))
+                if (!CopyFolder(strInstallFolder + "\\Updater", strSrcUpdaterFolder, true, true))
                 {
                     WriteLog("Fail to copy updater folder[" + strSrcUpdaterFolder + "].", "MainWindows");
                     throw new Exception("Fail to copy updater folder.");
@@ -1376,7 +1376,7 @@ namespace EvlaNo
                     WriteLog(string.Format("ShellExecute ICACLS fail on {0}, Return Code = {1}", strProgramDataFolder, resultForDataFolder), "MainWindows");
                 }
 
-                string strUpdaterConfigFolder = m_strInstallFolder + "\\Updater\\Config";
+                string strUpdaterConfigFolder = strInstallFolder + "\\Updater\\Config";
                 var resultForUpdaterConfigFolder = await Task.Run(() =>
                 {
                     int nResult = CommonFunction.OpenFolderAccessRight(strUpdaterConfigFolder);
@@ -1391,7 +1391,7 @@ namespace EvlaNo
                     WriteLog(string.Format("ShellExecute ICACLS fail on {0}, Return Code = {1}", strUpdaterConfigFolder, resultForUpdaterConfigFolder), "MainWindows");
                 }
 
-                string strUpdaterTempFolder = m_strInstallFolder + "\\Updater\\Temp";
+                string strUpdaterTempFolder = strInstallFolder + "\\Updater\\Temp";
                 var resultForUpdaterTempFolder = await Task.Run(() =>
                 {
                     int nResult = CommonFunction.OpenFolderAccessRight(strUpdaterTempFolder);
@@ -1427,7 +1427,7 @@ namespace EvlaNo
                 {
                     nExitCode = await Task.Run(() =>
                     {
-                        int exitCode = DoDownload(m_strInstallFolder);
+                        int exitCode = DoDownload(strInstallFolder);
                         return exitCode;
                     });
                     if (nExitCode == (int)TsDotNetLib.ConstDef.UpdaterExitCode.EXITCODE_OK)
@@ -1461,8 +1461,8 @@ namespace EvlaNo
             }
 
 
-            string strSrcUpdateManagerFolder = m_strInstallFolder + "\\Updater\\App\\VHUpdateManager";
-            string strUpdateManagerFolder = m_strInstallFolder + "\\VHUpdateManager";
+            string strSrcUpdateManagerFolder = strInstallFolder + "\\Updater\\App\\VHUpdateManager";
+            string strUpdateManagerFolder = strInstallFolder + "\\VHUpdateManager";
             try
             {
                 if (!await Task.Run(() => CopyFolder(strUpdateManagerFolder, strSrcUpdateManagerFolder)))
@@ -1742,8 +1742,8 @@ namespace EvlaNo
 
                 // DoServiceCheck handles its own errors and moves the UI to the prepare page or
                 // the error page.
-                Task<bool> doServieCheck = DoServiceCheck();
-                await Task.WhenAll(doServieCheck);
+                Task<bool> doServiceCheck = DoServiceCheck();
+                await Task.WhenAll(doServiceCheck);
             }
         }
 

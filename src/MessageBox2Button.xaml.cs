@@ -135,9 +135,9 @@ namespace EvlaNo
             {
                 if (HyperLinkList.Count == 0)
                 {
-                    Run e = new Run(strShowText.Substring(nOriginalStartIndex, strShowText.Length - nOriginalStartIndex));
-                    e.Foreground = new SolidColorBrush(CommonFunction.ColorFromString("#B6C3D6"));
-                    prgph.Inlines.Add(e);
+                    Run run = new Run(strShowText.Substring(nOriginalStartIndex, strShowText.Length - nOriginalStartIndex));
+                    run.Foreground = new SolidColorBrush(CommonFunction.ColorFromString("#B6C3D6"));
+                    prgph.Inlines.Add(run);
                     nOriginalStartIndex = strShowText.Length;
                 }
                 else
@@ -147,9 +147,9 @@ namespace EvlaNo
                     // is added.
                     if (hyperLink.nStart > nOriginalStartIndex)
                     {
-                        Run strOriginal = new Run(strShowText.Substring(nOriginalStartIndex, hyperLink.nStart - nOriginalStartIndex));
-                        strOriginal.Foreground = new SolidColorBrush(CommonFunction.ColorFromString("#B6C3D6"));
-                        prgph.Inlines.Add(strOriginal);
+                        Run run = new Run(strShowText.Substring(nOriginalStartIndex, hyperLink.nStart - nOriginalStartIndex));
+                        run.Foreground = new SolidColorBrush(CommonFunction.ColorFromString("#B6C3D6"));
+                        prgph.Inlines.Add(run);
                     }
 
                     Hyperlink lnkTag = new Hyperlink();

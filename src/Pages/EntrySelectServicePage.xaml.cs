@@ -59,13 +59,13 @@ namespace EvlaNo.Pages
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             // this serves as the actual converter from bool to the object you need...
-            bool account = (bool)values[0];
+            bool isAgreed = (bool)values[0];
             // Both values are unboxed directly, so a null IsChecked from a three-state checkbox
             // would throw here.
-            bool isActive = (bool)values[1];
-            if (account == true)
+            bool isAnyServiceSelected = (bool)values[1];
+            if (isAgreed == true)
             {
-                return (isActive == true) ? true : false;
+                return (isAnyServiceSelected == true) ? true : false;
             }
             else
             {

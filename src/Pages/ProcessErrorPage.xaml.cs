@@ -84,7 +84,7 @@ namespace EvlaNo.Pages
             // HyperlinkStructure will find out the start position, end position, and hyperlink id of the sorted link 
             System.Collections.Generic.List<HyperLinkStructure> hyperLinkStruct = new System.Collections.Generic.List<HyperLinkStructure>();
 
-            string strLoginWords = strText;
+            string strWording = strText;
             // Each pass strips one "%LINK:text%$" marker pair. Positions are taken from the
             // already stripped string, so later links line up with the final text.
             while (true)
@@ -92,14 +92,14 @@ namespace EvlaNo.Pages
                 int nIndex_Start = 0;
                 int nIndex_Count = 0;
 
-                int nDollarFlag_Start = strLoginWords.IndexOf("%LINK:", nIndex_Start);
+                int nDollarFlag_Start = strWording.IndexOf("%LINK:", nIndex_Start);
                 if (nDollarFlag_Start < 0)
                 {
                     //no link left.
                     break;
                 }
 
-                int nDollarFlag_End = strLoginWords.IndexOf("%$", nDollarFlag_Start + "%LINK:".Length);
+                int nDollarFlag_End = strWording.IndexOf("%$", nDollarFlag_Start + "%LINK:".Length);
                 // An unterminated "%LINK:" ends parsing; it and everything after stay in the text
                 // as literal characters.
                 if (nDollarFlag_End < (nDollarFlag_Start + "%LINK:".Length))
@@ -119,10 +119,10 @@ namespace EvlaNo.Pages
                 hyperLinkStruct.Add(t_hyperLink);
                 //remove these invisible char
 
-                strLoginWords = strLoginWords.Remove(nDollarFlag_End, nIndex_Count);
+                strWording = strWording.Remove(nDollarFlag_End, nIndex_Count);
                 // The closing marker is removed first, because removing the opening one first
                 // would shift the closing index by six.
-                strLoginWords = strLoginWords.Remove(nDollarFlag_Start, ("%LINK:").Length);
+                strWording = strWording.Remove(nDollarFlag_Start, ("%LINK:").Length);
 
             }
 
@@ -145,27 +145,27 @@ namespace EvlaNo.Pages
             }
 
             //Create real wording
-            Paragraph LoginParagraph = new Paragraph();
+            Paragraph paragraph = new Paragraph();
             //remove top margin
-            LoginParagraph.Margin = new System.Windows.Thickness(0);
-            LoginParagraph.LineHeight = 20;
+            paragraph.Margin = new System.Windows.Thickness(0);
+            paragraph.LineHeight = 20;
             // Links are consumed in order from the front of the list; text before each link and
             // after the last one becomes plain grey runs.
-            for (int nStartPos = 0; nStartPos != strLoginWords.Length;)
+            for (int nStartPos = 0; nStartPos != strWording.Length;)
             {
                 if (hyperLinkStruct.Count != 0)
                 {
                     HyperLinkStructure t_hyperLink = hyperLinkStruct[0];
                     if (t_hyperLink.nStart > nStartPos)
                     {
-                        Run run = new Run(strLoginWords.Substring(nStartPos, t_hyperLink.nStart - nStartPos));
+                        Run run = new Run(strWording.Substring(nStartPos, t_hyperLink.nStart - nStartPos));
                         run.Foreground = new SolidColorBrush(CommonFunction.ColorFromString("#B6C3D6"));
-                        LoginParagraph.Inlines.Add(run);
+                        paragraph.Inlines.Add(run);
                     }
 
                     Hyperlink hyperLink = new Hyperlink();
                     hyperLink.IsEnabled = true;
-                    hyperLink.Inlines.Add(strLoginWords.Substring(t_hyperLink.nStart, t_hyperLink.nEnd - t_hyperLink.nStart));
+                    hyperLink.Inlines.Add(strWording.Substring(t_hyperLink.nStart, t_hyperLink.nEnd - t_hyperLink.nStart));
 
                     hyperLink.NavigateUri = new Uri("https://www.vendor.example/tw/");
 
@@ -175,21 +175,21 @@ namespace EvlaNo.Pages
                     hyperLink.RequestNavigate += (sender, args) => LinkEventTrigger(Convert.ToInt32(t_hyperLink.nLinkNum));
                     hyperLink.Style = FindResource("HyperLinkStyle") as Style;
 
-                    LoginParagraph.Inlines.Add(hyperLink);
+                    paragraph.Inlines.Add(hyperLink);
                     nStartPos = t_hyperLink.nEnd;
                     hyperLinkStruct.RemoveAt(0);
 
                 }
                 else
                 {
-                    Run run = new Run(strLoginWords.Substring(nStartPos, strLoginWords.Length - nStartPos));
+                    Run run = new Run(strWording.Substring(nStartPos, strWording.Length - nStartPos));
                     run.Foreground = new SolidColorBrush(CommonFunction.ColorFromString("#B6C3D6"));
-                    LoginParagraph.Inlines.Add(run);
-                    nStartPos = strLoginWords.Length;
+                    paragraph.Inlines.Add(run);
+                    nStartPos = strWording.Length;
                 }
             }
 
-            richTextbox.Document.Blocks.Add(LoginParagraph);
+            richTextbox.Document.Blocks.Add(paragraph);
             // Adding before removing the first block replaces the existing content, including the
             // empty paragraph a RichTextBox starts with, so repeated calls do not stack
             // paragraphs.
