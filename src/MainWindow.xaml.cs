@@ -92,12 +92,12 @@ namespace EvlaNo
             {
                 CultureInfo ci = CultureInfo.CurrentUICulture.Parent;
                 WriteLog("Default windows language Info:", "MainWindows");
-                WriteLog("Name -> " + ci.Name.ToString(), "MainWindows");
-                WriteLog("Display Name -> " + ci.DisplayName.ToString(), "MainWindows");
-                WriteLog("English Name -> " + ci.EnglishName.ToString(), "MainWindows");
-                WriteLog("2-letter ISO Name -> " + ci.TwoLetterISOLanguageName.ToString(), "MainWindows");
-                WriteLog("3-letter ISO Name -> " + ci.ThreeLetterISOLanguageName.ToString(), "MainWindows");
-                WriteLog("3-letter Win32 API Name -> " + ci.ThreeLetterWindowsLanguageName.ToString(), "MainWindows");
+                WriteLog("Name -> " + ci.Name, "MainWindows");
+                WriteLog("Display Name -> " + ci.DisplayName, "MainWindows");
+                WriteLog("English Name -> " + ci.EnglishName, "MainWindows");
+                WriteLog("2-letter ISO Name -> " + ci.TwoLetterISOLanguageName, "MainWindows");
+                WriteLog("3-letter ISO Name -> " + ci.ThreeLetterISOLanguageName, "MainWindows");
+                WriteLog("3-letter Win32 API Name -> " + ci.ThreeLetterWindowsLanguageName, "MainWindows");
             }
             catch (Exception ex)
             {
@@ -182,7 +182,7 @@ namespace EvlaNo
                 }
                 else
                 {
-                    bSuccess = await DoUpdateService(Path.Combine(Path.GetTempPath()));
+                    bSuccess = await DoUpdateService(Path.GetTempPath());
                     if (!bSuccess)
                     {
                         WriteLog("Check and update serivce model list Fail", "MainWindows");
@@ -408,7 +408,7 @@ namespace EvlaNo
                     {
                         // hyperLink is declared inside the loop body, so each lambda captures its
                         // own copy and its own link number.
-                        LinkEventTrigger(Convert.ToInt32(hyperLink.nLinkNum));
+                        LinkEventTrigger(hyperLink.nLinkNum);
                     };
                     hyperLinkText.Style = FindResource("HyperLinkStyle") as Style;
                     paragraph.Inlines.Add(hyperLinkText);

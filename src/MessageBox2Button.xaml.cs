@@ -161,7 +161,7 @@ namespace EvlaNo
                     lnkTag.NavigateUri = new Uri(@"https://www.vendor.example/tw/");
                     // hyperLink is a copy local to this iteration, so each lambda keeps its own
                     // link number. Links with no assigned number use the default value.
-                    lnkTag.RequestNavigate += (sender, args) => { LinkEventTrigger(Convert.ToInt32(hyperLink.nLinkNum)); };
+                    lnkTag.RequestNavigate += (sender, args) => { LinkEventTrigger(hyperLink.nLinkNum); };
                     lnkTag.Style = FindResource("HyperLinkStyle") as Style;
                     prgph.Inlines.Add(lnkTag);
 

@@ -49,7 +49,7 @@ namespace EvlaNo.Pages
                     // The checkbox only counts while its row is visible and the skip has not
                     // already been confirmed; once confirmed the row is hidden and the choice
                     // sticks for later retries.
-                    if (mainWindowViewModel.bUserConfirmSkipSteamVRCheck != true && (byte)mainWindowViewModel.SteamVRcheckStackVisibility == (byte)System.Windows.Visibility.Visible)
+                    if (mainWindowViewModel.bUserConfirmSkipSteamVRCheck != true && mainWindowViewModel.SteamVRcheckStackVisibility == System.Windows.Visibility.Visible)
                     {
                         if (SkipSteamVRcheck_CheckBox.IsChecked == true)
                         {
@@ -172,7 +172,7 @@ namespace EvlaNo.Pages
                     // t_hyperLink is a struct copy local to this pass, so each handler keeps its
                     // own link number. NavigateUri is set only so RequestNavigate fires; the real
                     // target is chosen by LinkEventTrigger.
-                    hyperLink.RequestNavigate += (sender, args) => LinkEventTrigger(Convert.ToInt32(t_hyperLink.nLinkNum));
+                    hyperLink.RequestNavigate += (sender, args) => LinkEventTrigger(t_hyperLink.nLinkNum);
                     hyperLink.Style = FindResource("HyperLinkStyle") as Style;
 
                     paragraph.Inlines.Add(hyperLink);
