@@ -97,9 +97,7 @@ namespace EvlaNo
         {
             try
             {
-                string htmlColor = string.Empty;
-                htmlColor = string.Format("#{0:X2}{1:X2}{2:X2}", bg_color.R, bg_color.G, bg_color.B);
-                return htmlColor;
+                return string.Format("#{0:X2}{1:X2}{2:X2}", bg_color.R, bg_color.G, bg_color.B);
             }
             catch (Exception)
             {
@@ -138,7 +136,6 @@ namespace EvlaNo
             Process[] processes = Process.GetProcessesByName(strName);
             for (int i = 0; i < processes.Length; i++)
             {
-                Process process = processes[i];
                 bRet = true;
                 break;
             }
@@ -155,12 +152,10 @@ namespace EvlaNo
             try
             {
                 string strCmd = "ICACLS.exe";
-                string strParam = string.Empty;
-                strParam = string.Format("\"{0}\" /grant \"*S-1-5-32-545\":(OI)(CI)F /inheritance:e", (strFolderPath ?? string.Empty).Replace("\"", string.Empty));
+                string strParam = string.Format("\"{0}\" /grant \"*S-1-5-32-545\":(OI)(CI)F /inheritance:e", (strFolderPath ?? string.Empty).Replace("\"", string.Empty));
                 // ICACLS starts hidden and is not waited for. The result is ShellExecute's launch
                 // code (above 32 means it started), not ICACLS's exit code.
-                int nRet = (int)ShellExecute(IntPtr.Zero, null, strCmd, strParam, null, 0);
-                return nRet;
+                return (int)ShellExecute(IntPtr.Zero, null, strCmd, strParam, null, 0);
             }
             catch (Exception)
             {

@@ -145,8 +145,7 @@ namespace EvlaNo
 
         private bool NetworkAvailableVerify()
         {
-            bool bCheckInternetAccess = NetworkInterface.GetIsNetworkAvailable();
-            return bCheckInternetAccess;
+            return NetworkInterface.GetIsNetworkAvailable();
         }
 
         /// <summary>
@@ -650,7 +649,7 @@ namespace EvlaNo
                         if (File.Exists(destinationFile)) { File.Delete(destinationFile); }
                         File.Copy(strEnvironmentPath, destinationFile, true);
 
-                        strEnvironmentFileDecodePath = MeCoder.DoDecode(Path.Combine(Path.GetTempPath(), "Environment.dat"));
+                        strEnvironmentFileDecodePath = MeCoder.DoDecode(destinationFile);
 
                         if (File.Exists(strEnvironmentFileDecodePath))
                         {
@@ -969,11 +968,7 @@ namespace EvlaNo
             try
             {
                 string strProgramDataFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\BRARIBEX";
-                var resultForDataFolder = await Task.Run(() =>
-                {
-                    int nResult = CommonFunction.OpenFolderAccessRight(strProgramDataFolder);
-                    return nResult;
-                });
+                var resultForDataFolder = await Task.Run(() => CommonFunction.OpenFolderAccessRight(strProgramDataFolder));
                 // OpenFolderAccessRight is treated like ShellExecute, where results above 32 mean
                 // success. Failures are only logged, and the install goes on.
                 if (resultForDataFolder > 32)
@@ -986,11 +981,7 @@ namespace EvlaNo
                 }
 
                 string strUpdaterConfigFolder = strInstallFolder + "\\Updater\\Config";
-                var resultForUpdaterConfigFolder = await Task.Run(() =>
-                {
-                    int nResult = CommonFunction.OpenFolderAccessRight(strUpdaterConfigFolder);
-                    return nResult;
-                });
+                var resultForUpdaterConfigFolder = await Task.Run(() => CommonFunction.OpenFolderAccessRight(strUpdaterConfigFolder));
                 if (resultForUpdaterConfigFolder > 32)
                 {
                     WriteLog(string.Format("ShellExecute ICACLS success on {0}, Return Code = {1}", strUpdaterConfigFolder, resultForUpdaterConfigFolder), "MainWindows");
@@ -1001,11 +992,7 @@ namespace EvlaNo
                 }
 
                 string strUpdaterTempFolder = strInstallFolder + "\\Updater\\Temp";
-                var resultForUpdaterTempFolder = await Task.Run(() =>
-                {
-                    int nResult = CommonFunction.OpenFolderAccessRight(strUpdaterTempFolder);
-                    return nResult;
-                });
+                var resultForUpdaterTempFolder = await Task.Run(() => CommonFunction.OpenFolderAccessRight(strUpdaterTempFolder));
                 if (resultForUpdaterTempFolder > 32)
                 {
                     WriteLog(string.Format("ShellExecute ICACLS success on {0}, Return Code = {1}", strUpdaterTempFolder, resultForUpdaterTempFolder), "MainWindows");
@@ -1032,11 +1019,7 @@ namespace EvlaNo
                 int nExitCode = -1;
                 try
                 {
-                    nExitCode = await Task.Run(() =>
-                    {
-                        int exitCode = DoDownload(strInstallFolder);
-                        return exitCode;
-                    });
+                    nExitCode = await Task.Run(() => DoDownload(strInstallFolder));
                     if (nExitCode == (int)TsDotNetLib.ConstDef.UpdaterExitCode.EXITCODE_OK)
                     {
                         WriteLog("Download successful via updater.", "MainWindows");
@@ -1362,11 +1345,7 @@ namespace EvlaNo
             try
             {
                 string strProgramDataFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\BRARIBEX";
-                var resultForDataFolder = await Task.Run(() =>
-                {
-                    int nResult = CommonFunction.OpenFolderAccessRight(strProgramDataFolder);
-                    return nResult;
-                });
+                var resultForDataFolder = await Task.Run(() => CommonFunction.OpenFolderAccessRight(strProgramDataFolder));
                 if (resultForDataFolder > 32)
                 {
                     WriteLog(string.Format("ShellExecute ICACLS success on {0}, Return Code = {1}", strProgramDataFolder, resultForDataFolder), "MainWindows");
@@ -1377,11 +1356,7 @@ namespace EvlaNo
                 }
 
                 string strUpdaterConfigFolder = strInstallFolder + "\\Updater\\Config";
-                var resultForUpdaterConfigFolder = await Task.Run(() =>
-                {
-                    int nResult = CommonFunction.OpenFolderAccessRight(strUpdaterConfigFolder);
-                    return nResult;
-                });
+                var resultForUpdaterConfigFolder = await Task.Run(() => CommonFunction.OpenFolderAccessRight(strUpdaterConfigFolder));
                 if (resultForUpdaterConfigFolder > 32)
                 {
                     WriteLog(string.Format("ShellExecute ICACLS success on {0}, Return Code = {1}", strUpdaterConfigFolder, resultForUpdaterConfigFolder), "MainWindows");
@@ -1392,11 +1367,7 @@ namespace EvlaNo
                 }
 
                 string strUpdaterTempFolder = strInstallFolder + "\\Updater\\Temp";
-                var resultForUpdaterTempFolder = await Task.Run(() =>
-                {
-                    int nResult = CommonFunction.OpenFolderAccessRight(strUpdaterTempFolder);
-                    return nResult;
-                });
+                var resultForUpdaterTempFolder = await Task.Run(() => CommonFunction.OpenFolderAccessRight(strUpdaterTempFolder));
                 if (resultForUpdaterTempFolder > 32)
                 {
                     WriteLog(string.Format("ShellExecute ICACLS success on {0}, Return Code = {1}", strUpdaterTempFolder, resultForUpdaterTempFolder), "MainWindows");
@@ -1425,11 +1396,7 @@ namespace EvlaNo
                 int nExitCode = -1;
                 try
                 {
-                    nExitCode = await Task.Run(() =>
-                    {
-                        int exitCode = DoDownload(strInstallFolder);
-                        return exitCode;
-                    });
+                    nExitCode = await Task.Run(() => DoDownload(strInstallFolder));
                     if (nExitCode == (int)TsDotNetLib.ConstDef.UpdaterExitCode.EXITCODE_OK)
                     {
                         WriteLog("Download successful via updater.", "MainWindows");
@@ -1619,8 +1586,7 @@ namespace EvlaNo
             }
             else
             {
-                string strErrorLog = string.Format("Fail to launch {0})", strConsoleExePath);
-                WriteLog(strErrorLog);
+                WriteLog(string.Format("Fail to launch {0})", strConsoleExePath));
             }
 
             Dispatcher.Invoke(DispatcherPriority.Background, new Action(() =>

@@ -120,10 +120,9 @@ namespace EvlaNo
                 // for it and fails only while another instance holds it.
                 if (!s_Mutex.WaitOne(0, false))
                 {
-                    IntPtr h = IntPtr.Zero;
                     // The existing instance is found by its window title, so that title must stay
                     // "EvlaNo".
-                    h = FindWindow(null, "EvlaNo");
+                    IntPtr h = FindWindow(null, "EvlaNo");
                     if (h != IntPtr.Zero)
                     {
                         SetForegroundWindow(h);
@@ -248,15 +247,13 @@ namespace EvlaNo
         {
             try
             {
-                string strMsg = langRd[strKey].ToString();
-                return strMsg;
+                return langRd[strKey].ToString();
             }
             catch
             {
                 try
                 {
-                    string strMsg = langRdDefault[strKey].ToString();
-                    return strMsg;
+                    return langRdDefault[strKey].ToString();
                 }
                 catch
                 {
@@ -275,8 +272,7 @@ namespace EvlaNo
             {
                 if (bLatinLanguage)
                 {
-                    FontFamily font = new FontFamily(new Uri("pack://application:,,,/"), "./Font/#Roboto");
-                    return font;
+                    return new FontFamily(new Uri("pack://application:,,,/"), "./Font/#Roboto");
                 }
                 else
                 {
@@ -303,8 +299,7 @@ namespace EvlaNo
                     catch (Exception)
                     {
                         // On failure here an unnamed default FontFamily is returned, not Roboto.
-                        FontFamily font = new FontFamily();
-                        return font;
+                        return new FontFamily();
                     }
                     // For the rest OS languages just return "Roboto"
                     return new FontFamily(new Uri("pack://application:,,,/"), "./Font/#Roboto");
@@ -312,8 +307,7 @@ namespace EvlaNo
             }
             catch
             {
-                FontFamily font = new FontFamily(new Uri("pack://application:,,,/"), "./Font/#Roboto");
-                return font;
+                return new FontFamily(new Uri("pack://application:,,,/"), "./Font/#Roboto");
             }
         }
     }

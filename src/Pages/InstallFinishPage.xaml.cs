@@ -143,8 +143,7 @@ namespace EvlaNo.Pages
             }
             else
             {
-                string strErrorMsg = $"Fail to launch {strLaunchFullPath})";
-                WriteLog(strErrorMsg);
+                WriteLog($"Fail to launch {strLaunchFullPath})");
             }
         }
     }
