@@ -1,8 +1,0 @@
-using System.Windows;
-
-namespace EvlaNo
-{
-    public partial class App : Application
-    {
-    }
-}
